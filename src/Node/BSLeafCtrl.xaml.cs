@@ -60,6 +60,8 @@ namespace Belnolia.UI.Bloodsuger.Node
             maskLine.MouseLeave += maskLine_MouseLeave;
 
             this.Loaded += BSLeafCtrl_Loaded;
+            // StartSynchronize (the menu's 立即更新) downloads the leaf's file.
+            this.SynchronizeRequested += Download_Click;
 
             mw_uglyInitWorker = null;
         }
@@ -429,7 +431,7 @@ namespace Belnolia.UI.Bloodsuger.Node
             }
             else
             {
-                BooleanArgs<string> args = e.Result as BooleanArgs<string>;
+                BooleanArgs<BSUpdateInfo> args = e.Result as BooleanArgs<BSUpdateInfo>;
                 if (args.Success)
                 {
                     this.VNodeState = BSNodeState.kNormal;
@@ -447,9 +449,8 @@ namespace Belnolia.UI.Bloodsuger.Node
             {
                 mw_downloadOpenFile = new BackgroundWorker();
 
-                // This worker shares its DoWork with the plain download, but its completion reads
-                // the result as BooleanArgs<BSUpdateInfo>. It therefore relies on ClDownloadCourse
-                // producing that type.
+                // This worker shares its DoWork with the plain download; both completions read the
+                // BooleanArgs<BSUpdateInfo> that ClDownloadCourse produces.
                 mw_downloadOpenFile.DoWork += DownloadFileWorkerDoWork;
                 mw_downloadOpenFile.RunWorkerCompleted += DownloadAndOpenFileWorkerCompleted;
                 mw_downloadOpenFile.WorkerReportsProgress = false;

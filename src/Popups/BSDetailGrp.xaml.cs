@@ -190,10 +190,8 @@ namespace Belnolia.UI.Bloodsuger.Popups
                         submitHyperlink.Inlines.Clear();
                         submitHyperlink.Inlines.Add(bsObj.HMUploadFileName);
                         submitHyperlink.ToolTip = "大小: " + bsObj.HMUploadFileSize;
-                        // The submission name and URL are taken from the homework attachment
-                        // fields, not the upload fields shown in the hyperlink above.
-                        mt_uploadFileName = bsObj.HMAttachFileName;
-                        mt_uploadFileUrl = bsObj.HMAttachFileUrl;
+                        mt_uploadFileName = bsObj.HMUploadFileName;
+                        mt_uploadFileUrl = bsObj.HMUploadFileUrl;
                         int index = bsObj.HMUploadFileName.LastIndexOf(".");
                         string ext = (index == -1 ? null : bsObj.HMUploadFileName.Substring(index));
                         uploadIcon.Source = IconReader.ConvertFromIcon(IconReader.GetFileIcon(ext, IconReader.IconSize.SMALL, false));
@@ -419,16 +417,15 @@ namespace Belnolia.UI.Bloodsuger.Popups
         }
 
         /// <summary>
-        /// Suggested name and filter come from the attachment fields while the file saved is the
-        /// submission URL.
+        /// Suggested name, filter and the file saved all come from the submission fields.
         /// </summary>
         private void HomeworkSaveAsClick(object sender, RoutedEventArgs e)
         {
             BSLeafCtrl leaf = m_node as BSLeafCtrl;
             System.Windows.Forms.SaveFileDialog sfd = new System.Windows.Forms.SaveFileDialog();
             sfd.RestoreDirectory = true;
-            sfd.FileName = mt_attachFileName;
-            string filter = mt_attachFileName.Substring(mt_attachFileName.LastIndexOf(".") + 1);
+            sfd.FileName = mt_uploadFileName;
+            string filter = mt_uploadFileName.Substring(mt_uploadFileName.LastIndexOf(".") + 1);
             sfd.Filter = string.Format("{0} File|*.{0}|All Files(*.*)|*.*", filter);
             if (sfd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 leaf.SaveAsFile(mt_uploadFileUrl, sfd.FileName);
