@@ -68,6 +68,13 @@ namespace Belnolia.UI.Bloodsuger.Node
 
         private void BSLeafCtrl_Loaded(object sender, RoutedEventArgs e)
         {
+            // Loaded can fire more than once, for example when the control is re-added to the
+            // visual tree. Only the first Loaded builds the menu and resets the state, so the
+            // menu's labels, checks and leaf-type settings and the current state are kept.
+            if (mw_uglyInitWorker != null)
+            {
+                return;
+            }
             this.Resources["triButton"] = Util.TriButtonTemplate;
 
             this.InitCourseWareContextMenu();
@@ -79,9 +86,8 @@ namespace Belnolia.UI.Bloodsuger.Node
             // the menu items safely.
             this.VNodeState = BSNodeState.kNormal;
 
-            // Loaded can fire more than once, for example when the control is re-added to the
-            // visual tree. The worker is created only on the first Loaded, so the detail lookup
-            // runs once per control.
+            // The worker is created only on the first Loaded, so the detail lookup runs once per
+            // control.
             if (mw_uglyInitWorker == null)
             {
                 mw_uglyInitWorker = new BackgroundWorker();
@@ -356,7 +362,11 @@ namespace Belnolia.UI.Bloodsuger.Node
                 mw_openLocalFile.WorkerSupportsCancellation = false;
             }
 
-            mw_openLocalFile.RunWorkerAsync(this.Actor);
+            // A second request while the file is still being opened is dropped.
+            if (!mw_openLocalFile.IsBusy)
+            {
+                mw_openLocalFile.RunWorkerAsync(this.Actor);
+            }
         }
 
         void OpenLocalFileWokerDoWork(object sender, DoWorkEventArgs e)
@@ -394,6 +404,10 @@ namespace Belnolia.UI.Bloodsuger.Node
                 mw_downloadFile.WorkerReportsProgress = false;
                 mw_downloadFile.WorkerSupportsCancellation = true;
             }
+            if (mw_downloadFile.IsBusy)
+            {
+                return;
+            }
 
             // The current state is remembered so that CancelDownloadFile can put the icon back to
             // what it was before the download began.
@@ -421,15 +435,17 @@ namespace Belnolia.UI.Bloodsuger.Node
 
         void DownloadFileWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // The saved state is cleared first, so a later cancel with no running download has
-            // nothing stale to restore.
+            // A failed download puts back the state from before it. The saved state is then
+            // cleared, so a later cancel with no running download has nothing stale to restore.
+            BSNodeState prevState = me_prevState;
             me_prevState = BSNodeState.kNormal;
 
             if (e.Error != null)
             {
                 throw e.Error;
             }
-            else
+            // A cancelled run has no result, and CancelDownloadFile has already restored the state.
+            else if (!e.Cancelled)
             {
                 BooleanArgs<BSUpdateInfo> args = e.Result as BooleanArgs<BSUpdateInfo>;
                 if (args.Success)
@@ -438,7 +454,7 @@ namespace Belnolia.UI.Bloodsuger.Node
                 }
                 else
                 {
-                    this.VNodeState = BSNodeState.kNormal;
+                    this.VNodeState = prevState;
                 }
             }
         }
@@ -457,9 +473,12 @@ namespace Belnolia.UI.Bloodsuger.Node
                 mw_downloadOpenFile.WorkerSupportsCancellation = true;
             }
 
-            // Each worker instance is reused. Calling RunWorkerAsync while the same worker is
-            // still busy throws InvalidOperationException, and that applies to both download
-            // methods and to OpenLocalFile.
+            // Each worker instance is reused, so a request while the same worker is still busy is
+            // dropped, here as in DownloadFile and OpenLocalFile.
+            if (mw_downloadOpenFile.IsBusy)
+            {
+                return;
+            }
             me_prevState = VNodeState; this.VNodeState = BSNodeState.kLocalDownloading;
 
             mw_downloadOpenFile.RunWorkerAsync(this.Actor);
@@ -480,15 +499,21 @@ namespace Belnolia.UI.Bloodsuger.Node
             {
                 throw e.Error;
             }
-            else
+            // A cancelled run has no result, and CancelDownloadAndOpenFile has already restored
+            // the state.
+            else if (!e.Cancelled)
             {
                 BooleanArgs<BSUpdateInfo> args = e.Result as BooleanArgs<BSUpdateInfo>;
                 // Only a successful download leads to opening the file. OpenLocalFile then runs on
-                // its own worker.
+                // its own worker. A failed one puts back the state from before it.
                 if (args.Success)
                 {
                     this.VNodeState = BSNodeState.kNormal;
                     this.OpenLocalFile();
+                }
+                else
+                {
+                    this.VNodeState = me_prevState;
                 }
             }
         }
@@ -838,16 +863,16 @@ namespace Belnolia.UI.Bloodsuger.Node
                 // removing it passes true.
                 this.BS.DcIgnoreNotice(Actor, false);
 
-                mi_cwMenuMarkIgnore.Header = "增加重要标记";
-                mi_cwMenuMarkIgnore.ToolTip = "将该项目改为重要标记";
+                mi_cwMenuMarkIgnore.Header = "忽略重要标记";
+                mi_cwMenuMarkIgnore.ToolTip = "将该项目改为普通标记";
             }
             else
             {
                 this.VIsRedCross = false;
                 this.BS.DcIgnoreNotice(Actor, true);
 
-                mi_cwMenuMarkIgnore.Header = "忽略重要标记";
-                mi_cwMenuMarkIgnore.ToolTip = "将该项目改为普通标记";
+                mi_cwMenuMarkIgnore.Header = "增加重要标记";
+                mi_cwMenuMarkIgnore.ToolTip = "将该项目改为重要标记";
             }
         }
 

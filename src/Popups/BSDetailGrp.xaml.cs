@@ -333,10 +333,14 @@ namespace Belnolia.UI.Bloodsuger.Popups
 
         /// <summary>
         /// A new worker is created on every call, so calling this while a previous download runs
-        /// does not throw for a busy worker; the old one keeps running.
+        /// does not throw for a busy worker; the old one is asked to cancel and its result is
+        /// dropped. A failure text left by an earlier download goes back to the waiting text.
         /// </summary>
         public void StartDownload(TBSNode node)
         {
+            openingInfo.Content = "正在打开……";
+            openingInfo.ClearValue(Label.ForegroundProperty);
+            StopDownload();
             RegisterWorker();
             mw_worker.RunWorkerAsync(node);
         }
@@ -366,7 +370,8 @@ namespace Belnolia.UI.Bloodsuger.Popups
             // swallowed.
             if (e.Error != null)
                 throw (e.Error);
-            if (e.Cancelled == false)
+            // Only the newest worker's result is shown.
+            if (e.Cancelled == false && sender == mw_worker)
             {
                 // Assumes the service always returns a BooleanArgs of BSDetailObject when not
                 // cancelled; any other result makes resu null.
