@@ -20,8 +20,8 @@ namespace Belnolia.UI.Bloodsuger.Node
     public partial class BSLeafCtrl :
         ABSCtrl
     {
-        private BSDetailGrp m_drp = null;
-        BackgroundWorker mw_uglyInitWorker = null;
+        private BSDetailGrp m_detailGrp = null;
+        BackgroundWorker mw_detailInitWorker = null;
         bool m_isSelected;
         bool m_isExpanded;
         BSLeafNodeType m_leafType;
@@ -48,7 +48,7 @@ namespace Belnolia.UI.Bloodsuger.Node
             InitializeComponent();
             this.InitBSCtrl(null, null);
             m_root = null;
-            m_drp = null;
+            m_detailGrp = null;
             m_isSelected = false;
             m_isExpanded = false;
 
@@ -63,7 +63,7 @@ namespace Belnolia.UI.Bloodsuger.Node
             // StartSynchronize (the menu's 立即更新) downloads the leaf's file.
             this.SynchronizeRequested += Download_Click;
 
-            mw_uglyInitWorker = null;
+            mw_detailInitWorker = null;
         }
 
         private void BSLeafCtrl_Loaded(object sender, RoutedEventArgs e)
@@ -71,7 +71,7 @@ namespace Belnolia.UI.Bloodsuger.Node
             // Loaded can fire more than once, for example when the control is re-added to the
             // visual tree. Only the first Loaded builds the menu and resets the state, so the
             // menu's labels, checks and leaf-type settings and the current state are kept.
-            if (mw_uglyInitWorker != null)
+            if (mw_detailInitWorker != null)
             {
                 return;
             }
@@ -88,18 +88,18 @@ namespace Belnolia.UI.Bloodsuger.Node
 
             // The worker is created only on the first Loaded, so the detail lookup runs once per
             // control.
-            if (mw_uglyInitWorker == null)
+            if (mw_detailInitWorker == null)
             {
-                mw_uglyInitWorker = new BackgroundWorker();
+                mw_detailInitWorker = new BackgroundWorker();
 
-                mw_uglyInitWorker.DoWork += DetailWorkerDoWork;
-                mw_uglyInitWorker.RunWorkerCompleted += DetailRunWorkerCompleted;
-                mw_uglyInitWorker.WorkerReportsProgress = false;
-                mw_uglyInitWorker.WorkerSupportsCancellation = false;
+                mw_detailInitWorker.DoWork += DetailWorkerDoWork;
+                mw_detailInitWorker.RunWorkerCompleted += DetailRunWorkerCompleted;
+                mw_detailInitWorker.WorkerReportsProgress = false;
+                mw_detailInitWorker.WorkerSupportsCancellation = false;
 
                 // Actor is captured here on the UI thread and passed as the argument. DoWork then
                 // reads the node from e.Argument and does not touch this control's state for it.
-                mw_uglyInitWorker.RunWorkerAsync(this.Actor);
+                mw_detailInitWorker.RunWorkerAsync(this.Actor);
             }
         }
 
@@ -234,10 +234,10 @@ namespace Belnolia.UI.Bloodsuger.Node
         protected override void OnFold()
         {
             m_isExpanded = false;
-            if (m_drp != null)
+            if (m_detailGrp != null)
             {
-                m_drp.Visibility = Visibility.Collapsed;
-                m_drp.Fold();
+                m_detailGrp.Visibility = Visibility.Collapsed;
+                m_detailGrp.Fold();
             }
         }
 
@@ -332,12 +332,12 @@ namespace Belnolia.UI.Bloodsuger.Node
         {
             // The detail panel is created lazily, once, and appended below the title line. Every
             // open calls StartDownload again to refresh its contents.
-            if (m_drp == null)
+            if (m_detailGrp == null)
             {
-                m_drp = new BSDetailGrp(this.BS, this);
-                this.mainSp.Children.Add(m_drp);
+                m_detailGrp = new BSDetailGrp(this.BS, this);
+                this.mainSp.Children.Add(m_detailGrp);
             }
-            m_drp.StartDownload(this.Actor);
+            m_detailGrp.StartDownload(this.Actor);
         }
 
         public void KeepDetail()
@@ -356,7 +356,7 @@ namespace Belnolia.UI.Bloodsuger.Node
             {
                 mw_openLocalFile = new BackgroundWorker();
 
-                mw_openLocalFile.DoWork += OpenLocalFileWokerDoWork;
+                mw_openLocalFile.DoWork += OpenLocalFileWorkerDoWork;
                 mw_openLocalFile.RunWorkerCompleted += OpenLocalFileWorkerCompleted;
                 mw_openLocalFile.WorkerReportsProgress = false;
                 mw_openLocalFile.WorkerSupportsCancellation = false;
@@ -369,7 +369,7 @@ namespace Belnolia.UI.Bloodsuger.Node
             }
         }
 
-        void OpenLocalFileWokerDoWork(object sender, DoWorkEventArgs e)
+        void OpenLocalFileWorkerDoWork(object sender, DoWorkEventArgs e)
         {
             TBSNode node = e.Argument as TBSNode;
             e.Result = BS.ClExternOpenLocalFile(node, sender as BackgroundWorker, e);
@@ -703,11 +703,11 @@ namespace Belnolia.UI.Bloodsuger.Node
                         // Siblings are folded first so that only one detail panel under the parent
                         // is expanded at a time.
                         FoldSiblings();
-                        if (m_drp != null)
+                        if (m_detailGrp != null)
                         {
                             // An existing panel was collapsed by OnFold and has to be shown again.
                             // A panel created by OpenDetail is left at its default visibility.
-                            m_drp.Visibility = Visibility.Visible;
+                            m_detailGrp.Visibility = Visibility.Visible;
                         }
                         OpenDetail();
                     }
@@ -884,8 +884,9 @@ namespace Belnolia.UI.Bloodsuger.Node
         void MenuUploadUpdate_Click(object sender, RoutedEventArgs e)
         {
             this.OpenDetail();
-            // OpenDetail always leaves m_drp non-null, so this assignment cannot hit a null panel.
-            m_drp.IsOpened = true;
+            // OpenDetail always leaves m_detailGrp non-null, so this assignment cannot hit a null
+            // panel.
+            m_detailGrp.IsOpened = true;
         }
 
         void MenuIsUpdatable_Checked(object sender, RoutedEventArgs e)

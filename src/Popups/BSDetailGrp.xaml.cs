@@ -82,7 +82,7 @@ namespace Belnolia.UI.Bloodsuger.Popups
         }
 
         /// <summary>
-        /// Swaps the single child of holyMum between the opening panel and the opened panel; only
+        /// Swaps the single child of contentGrid between the opening panel and the opened panel; only
         /// one of them is ever attached after a set.
         /// </summary>
         public bool IsOpened
@@ -96,13 +96,13 @@ namespace Belnolia.UI.Bloodsuger.Popups
                 m_isOpened = value;
                 if (m_isOpened == false)
                 {
-                    holyMum.Children.Clear();
-                    holyMum.Children.Add(spOpening);
+                    contentGrid.Children.Clear();
+                    contentGrid.Children.Add(spOpening);
                 }
                 else
                 {
-                    holyMum.Children.Clear();
-                    holyMum.Children.Add(spOpened);
+                    contentGrid.Children.Clear();
+                    contentGrid.Children.Add(spOpened);
                 }
             }
         }
@@ -374,11 +374,11 @@ namespace Belnolia.UI.Bloodsuger.Popups
             if (e.Cancelled == false && sender == mw_worker)
             {
                 // Assumes the service always returns a BooleanArgs of BSDetailObject when not
-                // cancelled; any other result makes resu null.
-                BooleanArgs<BSDetailObject> resu = e.Result as BooleanArgs<BSDetailObject>;
-                if (resu.Success == true)
+                // cancelled; any other result makes args null.
+                BooleanArgs<BSDetailObject> args = e.Result as BooleanArgs<BSDetailObject>;
+                if (args.Success == true)
                 {
-                    DisplayBSObject(resu.Object);
+                    DisplayBSObject(args.Object);
                 }
                 else
                 {
