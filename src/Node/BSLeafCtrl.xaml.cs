@@ -312,7 +312,7 @@ namespace Belnolia.UI.Bloodsuger.Node
         {
             get
             {
-                return Belnolia.Interface.Bloodsuger.BSNodeType.kContent;
+                return BSNodeType.kContent;
             }
         }
 
@@ -399,7 +399,7 @@ namespace Belnolia.UI.Bloodsuger.Node
             {
                 mw_downloadFile = new BackgroundWorker();
 
-                mw_downloadFile.DoWork += new DoWorkEventHandler(DownloadFileWorkerDoWork);
+                mw_downloadFile.DoWork += DownloadFileWorkerDoWork;
                 mw_downloadFile.RunWorkerCompleted += DownloadFileWorkerCompleted;
                 mw_downloadFile.WorkerReportsProgress = false;
                 mw_downloadFile.WorkerSupportsCancellation = true;
@@ -619,7 +619,7 @@ namespace Belnolia.UI.Bloodsuger.Node
             {
                 // Any nonzero value, including a negative one, marks the node unread and makes the
                 // header bold.
-                m_isUnread = (value == 0 ? false : true);
+                m_isUnread = value != 0;
                 RefreshHeader();
             }
         }
@@ -855,7 +855,6 @@ namespace Belnolia.UI.Bloodsuger.Node
 
         void MenuIgnoreRed_Click(object sender, RoutedEventArgs e)
         {
-            BSTreeCtrl root = this.Root;
             if (!this.VIsRedCross)
             {
                 this.VIsRedCross = true;

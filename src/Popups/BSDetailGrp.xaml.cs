@@ -66,7 +66,7 @@ namespace Belnolia.UI.Bloodsuger.Popups
         {
             InitializeComponent();
             RegisterWorker();
-            this.Loaded += new RoutedEventHandler(BSDetailGrp_Loaded);
+            this.Loaded += BSDetailGrp_Loaded;
             mi_bs = bs;
             m_node = node;
             m_up = null;
@@ -325,8 +325,8 @@ namespace Belnolia.UI.Bloodsuger.Popups
         private void RegisterWorker()
         {
             mw_worker = new BackgroundWorker();
-            mw_worker.DoWork += new DoWorkEventHandler(GetCourseNodeDetailWorkerDoWork);
-            mw_worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(GetCourseNodeDetailWorkerCompleted);
+            mw_worker.DoWork += GetCourseNodeDetailWorkerDoWork;
+            mw_worker.RunWorkerCompleted += GetCourseNodeDetailWorkerCompleted;
             mw_worker.WorkerReportsProgress = false;
             mw_worker.WorkerSupportsCancellation = true;
         }
@@ -369,7 +369,7 @@ namespace Belnolia.UI.Bloodsuger.Popups
             // Worker exceptions are rethrown on the UI thread in the completed event rather than
             // swallowed.
             if (e.Error != null)
-                throw (e.Error);
+                throw e.Error;
             // Only the newest worker's result is shown.
             if (e.Cancelled == false && sender == mw_worker)
             {
