@@ -126,11 +126,11 @@ namespace Belnolia.UI.Bloodsuger.Popups
                     FlowDocument doc = XamlReader.Load(ms) as FlowDocument;
                     this.noticeRichBlock.Document = doc;
                 }
-                this.noticeAttachPlank.Visibility = System.Windows.Visibility.Collapsed;
-                this.dueDayLabel.Visibility = System.Windows.Visibility.Collapsed;
-                this.uploadGroupBox.Visibility = System.Windows.Visibility.Collapsed;
-                this.evalGroupBox.Visibility = System.Windows.Visibility.Collapsed;
-                this.evalExpander.Visibility = System.Windows.Visibility.Collapsed;
+                this.noticeAttachPlank.Visibility = Visibility.Collapsed;
+                this.dueDayLabel.Visibility = Visibility.Collapsed;
+                this.uploadGroupBox.Visibility = Visibility.Collapsed;
+                this.evalGroupBox.Visibility = Visibility.Collapsed;
+                this.evalExpander.Visibility = Visibility.Collapsed;
             }
             else if (bsObj.Type == BSObjectType.CWARE)
             {
@@ -146,11 +146,11 @@ namespace Belnolia.UI.Bloodsuger.Popups
                 int index = bsObj.CWFileName.LastIndexOf(".");
                 string ext = (index == -1 ? null : bsObj.CWFileName.Substring(index));
                 this.attachIcon.Source = IconReader.ConvertFromIcon(IconReader.GetFileIcon(ext, IconReader.IconSize.SMALL, false));
-                this.noticeAttachPlank.Visibility = System.Windows.Visibility.Visible;
-                this.dueDayLabel.Visibility = System.Windows.Visibility.Collapsed;
-                this.uploadGroupBox.Visibility = System.Windows.Visibility.Collapsed;
-                this.evalGroupBox.Visibility = System.Windows.Visibility.Collapsed;
-                this.evalExpander.Visibility = System.Windows.Visibility.Collapsed;
+                this.noticeAttachPlank.Visibility = Visibility.Visible;
+                this.dueDayLabel.Visibility = Visibility.Collapsed;
+                this.uploadGroupBox.Visibility = Visibility.Collapsed;
+                this.evalGroupBox.Visibility = Visibility.Collapsed;
+                this.evalExpander.Visibility = Visibility.Collapsed;
             }
             else if (bsObj.Type == BSObjectType.HOMEWORK)
             {
@@ -168,23 +168,23 @@ namespace Belnolia.UI.Bloodsuger.Popups
                     int index = bsObj.HMAttachFileName.LastIndexOf(".");
                     string ext = (index == -1 ? null : bsObj.HMAttachFileName.Substring(index));
                     attachIcon.Source = IconReader.ConvertFromIcon(IconReader.GetFileIcon(ext, IconReader.IconSize.SMALL, false));
-                    noticeAttachPlank.Visibility = System.Windows.Visibility.Visible;
+                    noticeAttachPlank.Visibility = Visibility.Visible;
                 }
                 else
                 {
-                    noticeAttachPlank.Visibility = System.Windows.Visibility.Collapsed;
+                    noticeAttachPlank.Visibility = Visibility.Collapsed;
                 }
-                this.uploadGroupBox.Visibility = System.Windows.Visibility.Visible;
-                this.evalGroupBox.Visibility = System.Windows.Visibility.Visible;
-                this.dueDayLabel.Visibility = System.Windows.Visibility.Visible;
-                this.evalExpander.Visibility = System.Windows.Visibility.Visible;
+                this.uploadGroupBox.Visibility = Visibility.Visible;
+                this.evalGroupBox.Visibility = Visibility.Visible;
+                this.dueDayLabel.Visibility = Visibility.Visible;
+                this.evalExpander.Visibility = Visibility.Visible;
 
                 this.dueDayLabel.Content = "截止日期：" + bsObj.HMDueDate;
                 if (bsObj.HMIsUploaded == true)
                 {
                     submitTextBlock.Inlines.Clear();
                     submitTextBlock.Inlines.Add(bsObj.HMUploadText);
-                    submitTextBlock.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                    submitTextBlock.HorizontalAlignment = HorizontalAlignment.Left;
                     if (bsObj.HMUploadFileName != string.Empty)
                     {
                         submitHyperlink.Inlines.Clear();
@@ -195,29 +195,29 @@ namespace Belnolia.UI.Bloodsuger.Popups
                         int index = bsObj.HMUploadFileName.LastIndexOf(".");
                         string ext = (index == -1 ? null : bsObj.HMUploadFileName.Substring(index));
                         uploadIcon.Source = IconReader.ConvertFromIcon(IconReader.GetFileIcon(ext, IconReader.IconSize.SMALL, false));
-                        submitAttachPlank.Visibility = System.Windows.Visibility.Visible;
+                        submitAttachPlank.Visibility = Visibility.Visible;
                         submitActionSaveAsButton.IsEnabled = true;
                     }
                     else
                     {
-                        submitAttachPlank.Visibility = System.Windows.Visibility.Collapsed;
+                        submitAttachPlank.Visibility = Visibility.Collapsed;
                         submitActionSaveAsButton.IsEnabled = false;
                     }
                     // Once something is uploaded the re-upload button is hidden, while the upload
                     // button below still follows HMIsUploadable.
-                    reUploadButton.Visibility = System.Windows.Visibility.Collapsed;
+                    reUploadButton.Visibility = Visibility.Collapsed;
                 }
                 else
                 {
                     submitTextBlock.Inlines.Clear();
                     submitTextBlock.Inlines.Add(new Bold(new Run("尚未提交")));
-                    submitTextBlock.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
-                    submitAttachPlank.Visibility = System.Windows.Visibility.Collapsed;
+                    submitTextBlock.HorizontalAlignment = HorizontalAlignment.Center;
+                    submitAttachPlank.Visibility = Visibility.Collapsed;
                     submitActionSaveAsButton.IsEnabled = false;
 
-                    reUploadButton.Visibility = bsObj.HMIsUploadable ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+                    reUploadButton.Visibility = bsObj.HMIsUploadable ? Visibility.Visible : Visibility.Collapsed;
                 }
-                uploadButton.Visibility = bsObj.HMIsUploadable ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+                uploadButton.Visibility = bsObj.HMIsUploadable ? Visibility.Visible : Visibility.Collapsed;
                 // An empty score means not yet graded; the expander is then disabled and collapsed
                 // so no stale comment can be opened.
                 if (bsObj.HMEvalScore != string.Empty)
@@ -249,11 +249,11 @@ namespace Belnolia.UI.Bloodsuger.Popups
                         int index = bsObj.HMEvalFileName.LastIndexOf(".");
                         string ext = (index == -1 ? null : bsObj.HMEvalFileName.Substring(index));
                         evalIcon.Source = IconReader.ConvertFromIcon(IconReader.GetFileIcon(ext, IconReader.IconSize.SMALL, false));
-                        evalAttachPlank.Visibility = System.Windows.Visibility.Visible;
+                        evalAttachPlank.Visibility = Visibility.Visible;
                     }
                     else
                     {
-                        evalAttachPlank.Visibility = System.Windows.Visibility.Collapsed;
+                        evalAttachPlank.Visibility = Visibility.Collapsed;
                     }
                 }
                 else
@@ -318,7 +318,7 @@ namespace Belnolia.UI.Bloodsuger.Popups
             if (IsOpened == false)
             {
                 openingInfo.Content = "非常遗憾，打开失败……";
-                openingInfo.Foreground = System.Windows.Media.Brushes.Red;
+                openingInfo.Foreground = Brushes.Red;
             }
         }
 
@@ -417,7 +417,7 @@ namespace Belnolia.UI.Bloodsuger.Popups
             {
                 tailGrid.Children.Clear();
             }
-            m_up.Visibility = System.Windows.Visibility.Visible;
+            m_up.Visibility = Visibility.Visible;
             tailGrid.Children.Add(m_up);
         }
 
