@@ -88,19 +88,16 @@ namespace Belnolia.UI.Bloodsuger.Node
 
             // The worker is created only on the first Loaded, so the detail lookup runs once per
             // control.
-            if (mw_detailInitWorker == null)
-            {
-                mw_detailInitWorker = new BackgroundWorker();
+            mw_detailInitWorker = new BackgroundWorker();
 
-                mw_detailInitWorker.DoWork += DetailWorkerDoWork;
-                mw_detailInitWorker.RunWorkerCompleted += DetailRunWorkerCompleted;
-                mw_detailInitWorker.WorkerReportsProgress = false;
-                mw_detailInitWorker.WorkerSupportsCancellation = false;
+            mw_detailInitWorker.DoWork += DetailWorkerDoWork;
+            mw_detailInitWorker.RunWorkerCompleted += DetailRunWorkerCompleted;
+            mw_detailInitWorker.WorkerReportsProgress = false;
+            mw_detailInitWorker.WorkerSupportsCancellation = false;
 
-                // Actor is captured here on the UI thread and passed as the argument. DoWork then
-                // reads the node from e.Argument and does not touch this control's state for it.
-                mw_detailInitWorker.RunWorkerAsync(this.Actor);
-            }
+            // Actor is captured here on the UI thread and passed as the argument. DoWork then
+            // reads the node from e.Argument and does not touch this control's state for it.
+            mw_detailInitWorker.RunWorkerAsync(this.Actor);
         }
 
         void DetailRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)

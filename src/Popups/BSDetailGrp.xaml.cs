@@ -82,8 +82,8 @@ namespace Belnolia.UI.Bloodsuger.Popups
         }
 
         /// <summary>
-        /// Swaps the single child of contentGrid between the opening panel and the opened panel; only
-        /// one of them is ever attached after a set.
+        /// Swaps the single child of contentGrid between the opening panel and the opened panel;
+        /// only one of them is ever attached after a set.
         /// </summary>
         public bool IsOpened
         {
